@@ -108,7 +108,7 @@ namespace Dalsalix.SC.Ecap.MongoDb.Client.Helpers
         /// </summary>
         public static string CreateJsonResponse(long totalRecordCount, IAggregateFluent<BsonDocument> result)
         {
-            var resultJson = result.ToListAsync().Result.ToJson(new JsonWriterSettings { OutputMode = JsonOutputMode.Shell });
+            var resultJson = result.ToListAsync().Result.ToJson(new JsonWriterSettings { OutputMode = JsonOutputMode.RelaxedExtendedJson });
 
             return CreateDynamicJson(totalRecordCount, resultJson);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using MongoDB.Bson;
 using MongoDB.Driver;
@@ -216,7 +217,7 @@ namespace Dalsalix.SC.Ecap.MongoDb.Client.Services
                                 // The value goes through its string form, so any numeric BSON type
                                 // parses to double. A non-numeric result throws and ends in a null
                                 // return.
-                                aggregateSumOfFields.Add(eachField, double.Parse((eachDocument[eachField]).ToString()));
+                                aggregateSumOfFields.Add(eachField, double.Parse((eachDocument[eachField]).ToString(), CultureInfo.InvariantCulture));
                             }
                         }
 
@@ -334,7 +335,7 @@ namespace Dalsalix.SC.Ecap.MongoDb.Client.Services
                             // The value goes through its string form, so any numeric BSON type
                             // parses to double. A non-numeric result throws and ends in a null
                             // return.
-                            aggregateSumOfFields.Add(eachField, double.Parse((eachDocument[eachField]).ToString()));
+                            aggregateSumOfFields.Add(eachField, double.Parse((eachDocument[eachField]).ToString(), CultureInfo.InvariantCulture));
                         }
                     }
 

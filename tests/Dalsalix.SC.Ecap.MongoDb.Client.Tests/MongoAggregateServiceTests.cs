@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Dalsalix.Ecap.Security.Claims;
 using Dalsalix.SC.Ecap.MongoDb.Client.Services;
 using MongoDB.Bson;
@@ -54,6 +55,22 @@ namespace Dalsalix.SC.Ecap.MongoDb.Client.Tests
             Assert.Equal(15, service.GetAverage<Order>("select Amount from Order where Status = 'Paid'", "Amount"));
             Assert.Equal(new Dictionary<string, double> { ["Amount"] = 80, ["Quantity"] = 6 }, service.GetAggregateSum<Order>("select Amount, Quantity from Order where Amount > 10", new List<string> { "Amount", "Quantity" }));
             Assert.Equal(0, service.GetAggregateSum<Order>("select Amount from Order where Colour = 'red'", "Amount"));
+        }
+
+        [Fact]
+        public void FractionalResultsUnderACommaDecimalCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(7 / 3.0, service.GetAverage<Order>(all, "Quantity"));
+                Assert.Equal(1.5, service.GetAverage<Order>("select Quantity from Order where Status = 'Paid'", "Quantity"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
