@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Dalsalix.SC.Ecap.MongoDb.Client.Helpers;
 using Dalsalix.SC.Ecap.MongoDb.Client.Services;
+using MongoDB.Driver;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Dalsalix.SC.Ecap.MongoDb.Client.Tests
@@ -43,6 +46,15 @@ namespace Dalsalix.SC.Ecap.MongoDb.Client.Tests
             Assert.Null(repository.GetEntityDetials(typeof(Order), "Order", "o1", new List<string> { "late" }, false));
             Assert.Null(repository.GetEntityDetials<Order>("o2", false));
             Assert.Equal("o2", ((Order)repository.GetEntityDetials<Order>("o2")).ItemId);
+        }
+
+        [Fact]
+        public void AggregateResponseKeepsAnObjectIdAndALongAsJson()
+        {
+            tenant.Seed("Orders", "{ _id: ObjectId('5f0c1a2b3c4d5e6f70819203'), Count: NumberLong(5) }");
+
+            var response = JObject.Parse(QueryResponseBuilder.CreateJsonResponse(1, repository.GetCollection("Order").Aggregate()));
+            Assert.Equal(("5f0c1a2b3c4d5e6f70819203", 5), ((string)response["Results"][0]["_id"]["$oid"], (int)response["Results"][0]["Count"]));
         }
 
         [Fact]
