@@ -65,13 +65,13 @@ namespace Dalsalix.SC.Ecap.MongoDb.Client.Helpers
 
             foreach (var bsonDocument in documents)
             {
-                var converterdDocument = bsonDocument.ToDictionary();
-                var documentId = converterdDocument["_id"];
-                converterdDocument.Remove("_t");
-                converterdDocument.Remove("_id");
-                converterdDocument.Add("ItemId", documentId);
+                var convertedDocument = bsonDocument.ToDictionary();
+                var documentId = convertedDocument["_id"];
+                convertedDocument.Remove("_t");
+                convertedDocument.Remove("_id");
+                convertedDocument.Add("ItemId", documentId);
 
-                var batchJsonString = JsonConvert.SerializeObject(converterdDocument);
+                var batchJsonString = JsonConvert.SerializeObject(convertedDocument);
                 builder.Append(batchJsonString);
                 builder.Append(",");
             }
