@@ -11,7 +11,7 @@ namespace Dalsalix.SC.Ecap.MongoDb.Client.Helpers
     public class DataHelpers
     {
         [Obsolete("Use CreateDocumentIdFilter method")]
-        public static FilterDefinition<BsonDocument> X(string entityId)
+        public static FilterDefinition<BsonDocument> CreateIdFilter(string entityId)
         {
             return Builders<BsonDocument>.Filter.Eq("_id", entityId);
         }
