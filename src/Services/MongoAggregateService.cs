@@ -36,9 +36,9 @@ namespace Dalsalix.SC.Ecap.MongoDb.Client.Services
         /// </summary>
         public double GetDistinctCount<T>(FilterDefinition<BsonDocument> filter, string aggregateField, bool useImpersonation = false)
         {
-            var aggregateFieldsResult = GetAggregateSumOrAverage<T>(filter, new List<string> { aggregateField }, "$sum", useImpersonation);
+            var aggregateDict = GetAggregateSumOrAverage<T>(filter, new List<string> { aggregateField }, "$sum", useImpersonation);
             // If the helper returns a dictionary, the field key is read without a check.
-            return aggregateFieldsResult != null ? aggregateFieldsResult[aggregateField] : 0;
+            return aggregateDict != null ? aggregateDict[aggregateField] : 0;
         }
 
         /// <summary>
@@ -55,8 +55,8 @@ namespace Dalsalix.SC.Ecap.MongoDb.Client.Services
         /// </summary>
         public double GetDistinctCount<T>(string filterQuery, string aggregateFieldName, bool useImpersonation = false)
         {
-            var aggregSumFields = GetAggregateSumOrAverage<T>(filterQuery, new List<string> { aggregateFieldName }, "$sum", useImpersonation);
-            return aggregSumFields != null ? aggregSumFields[aggregateFieldName] : 0;
+            var aggregateDict = GetAggregateSumOrAverage<T>(filterQuery, new List<string> { aggregateFieldName }, "$sum", useImpersonation);
+            return aggregateDict != null ? aggregateDict[aggregateFieldName] : 0;
         }
 
         public Dictionary<string, double> GetDistinctCount<T>(string filterQuery, List<string> aggregateFields, bool useImpersonation = false)
@@ -69,11 +69,9 @@ namespace Dalsalix.SC.Ecap.MongoDb.Client.Services
         /// </summary>
         public double GetAggregateSum<T>(FilterDefinition<BsonDocument> filter, string aggregateField, bool useImpersonation = false)
         {
-            double number = 0;
-
             var aggregateDict = GetAggregateSumOrAverage<T>(filter, new List<string> { aggregateField }, "$sum", useImpersonation);
 
-            return aggregateDict != null ? aggregateDict[aggregateField] : number;
+            return aggregateDict != null ? aggregateDict[aggregateField] : 0;
         }
 
         public Dictionary<string, double> GetAggregateSum<T>(FilterDefinition<BsonDocument> filter, List<string> aggregateFields, bool useImpersonation = false)
@@ -98,10 +96,8 @@ namespace Dalsalix.SC.Ecap.MongoDb.Client.Services
         /// </summary>
         public double GetAverage<T>(FilterDefinition<BsonDocument> filter, string aggregateField, bool useImpersonation = false)
         {
-            double number = 0;
-
-            var aggregateFields = GetAggregateSumOrAverage<T>(filter, new List<string> { aggregateField }, "$avg", useImpersonation);
-            return aggregateFields != null ? aggregateFields[aggregateField] : number;
+            var aggregateDict = GetAggregateSumOrAverage<T>(filter, new List<string> { aggregateField }, "$avg", useImpersonation);
+            return aggregateDict != null ? aggregateDict[aggregateField] : 0;
         }
 
         /// <summary>
@@ -117,9 +113,9 @@ namespace Dalsalix.SC.Ecap.MongoDb.Client.Services
         /// </summary>
         public double GetAverage<T>(string filterQuery, string aggregateFieldName, bool useImpersonation = false)
         {
-            var aggregateSumFields = GetAggregateSumOrAverage<T>(filterQuery, new List<string> { aggregateFieldName }, "$avg", useImpersonation);
+            var aggregateDict = GetAggregateSumOrAverage<T>(filterQuery, new List<string> { aggregateFieldName }, "$avg", useImpersonation);
 
-            return aggregateSumFields != null ? aggregateSumFields[aggregateFieldName] : 0;
+            return aggregateDict != null ? aggregateDict[aggregateFieldName] : 0;
         }
 
         /// <summary>
